@@ -120,13 +120,10 @@ namespace MyLib_CSharp.Tests
             excel.Save();
             excel.Close();
 
-            using (FileStream fs = File.OpenRead(PathOf("sheets.xlsx")))
-            {
-                XSSFWorkbook workbook = new XSSFWorkbook(fs);
-                Assert.Equal(2, workbook.NumberOfSheets);
-                Assert.Equal("T", workbook.GetSheetName(1));
-                Assert.True(workbook.GetSheet("S").ForceFormulaRecalculation);
-            }
+            ISheet sheet = SavedSheet("sheets.xlsx");
+            Assert.Equal(2, sheet.Workbook.NumberOfSheets);
+            Assert.Equal("T", sheet.Workbook.GetSheetName(1));
+            Assert.True(sheet.ForceFormulaRecalculation);
         }
 
         [Fact]
