@@ -58,7 +58,8 @@ namespace MyLib_CSharp
             }
             catch(Exception e)
             {
-                ;// do nothing
+                // A failed open drops any earlier workbook, so later calls cannot act on it.
+                m_workbook = null;
             }
 
             // The workbook has been read into memory, so the file is not held open afterwards.
@@ -95,6 +96,7 @@ namespace MyLib_CSharp
                 m_workbook = null;
                 m_sheet = null;
                 m_cell = null;
+                m_cellStyles.Clear();
             }
         }
 
@@ -107,6 +109,10 @@ namespace MyLib_CSharp
         {
             FileStream fileStream = null;
 
+            // With no workbook open, the file is left as it is instead of being emptied.
+            if (m_workbook == null)
+                return false;
+
             try
             { 
                 if(filePath != null)
@@ -118,7 +124,9 @@ namespace MyLib_CSharp
             }
             catch(Exception e)
             {
-                ;// do nothing
+                if (fileStream != null)
+                    fileStream.Close();
+                return false;
             }
 
             if (fileStream == null)

@@ -92,6 +92,7 @@ namespace MyLib_CSharp.Tests
 
             Assert.False(new MyExcel().OpenExists(PathOf("missing.xlsx")));
             Assert.False(new MyExcel().OpenExists(PathOf("plain.xlsx")));
+            Assert.False(CreateWithSheet("earlier.xlsx").OpenExists(PathOf("plain.xlsx")));
         }
 
         [Fact]
@@ -106,6 +107,8 @@ namespace MyLib_CSharp.Tests
 
             Assert.False(excel.Save(Path.Combine(m_dir, "no-such-folder", "x.xlsx")));
             excel.Close();
+            Assert.False(excel.Save());
+            Assert.False(File.Exists(PathOf("own.xlsx")));
         }
 
         [Fact]
