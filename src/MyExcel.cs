@@ -313,14 +313,14 @@ namespace MyLib_CSharp
             // rowSpan 3 and colSpan 2, the region covers rows 2 to 4 and columns 1 to 2. Spans of
             // 1 and 1 give just the selected cell.
             CellRangeAddress region = new CellRangeAddress(m_cell.RowIndex, m_cell.RowIndex + rowSpan - 1, m_cell.ColumnIndex, m_cell.ColumnIndex + colSpan - 1);
-            RegionUtil.SetBorderTop((int)savedCellStyle.BorderTop, region, m_sheet);
-            RegionUtil.SetTopBorderColor((int)savedCellStyle.TopBorderColor, region, m_sheet);
-            RegionUtil.SetBorderLeft((int)savedCellStyle.BorderLeft, region, m_sheet);
-            RegionUtil.SetLeftBorderColor((int)savedCellStyle.LeftBorderColor, region, m_sheet);
-            RegionUtil.SetBorderRight((int)savedCellStyle.BorderRight, region, m_sheet);
-            RegionUtil.SetRightBorderColor((int)savedCellStyle.RightBorderColor, region, m_sheet);
-            RegionUtil.SetBorderBottom((int)savedCellStyle.BorderBottom, region, m_sheet);
-            RegionUtil.SetBottomBorderColor((int)savedCellStyle.BottomBorderColor, region, m_sheet);
+            RegionUtil.SetBorderTop(savedCellStyle.BorderTop, region, m_sheet);
+            RegionUtil.SetTopBorderColor(savedCellStyle.TopBorderColor, region, m_sheet);
+            RegionUtil.SetBorderLeft(savedCellStyle.BorderLeft, region, m_sheet);
+            RegionUtil.SetLeftBorderColor(savedCellStyle.LeftBorderColor, region, m_sheet);
+            RegionUtil.SetBorderRight(savedCellStyle.BorderRight, region, m_sheet);
+            RegionUtil.SetRightBorderColor(savedCellStyle.RightBorderColor, region, m_sheet);
+            RegionUtil.SetBorderBottom(savedCellStyle.BorderBottom, region, m_sheet);
+            RegionUtil.SetBottomBorderColor(savedCellStyle.BottomBorderColor, region, m_sheet);
             // The region is merged only after its border cells have been styled.
             m_sheet.AddMergedRegion(region);
         }
